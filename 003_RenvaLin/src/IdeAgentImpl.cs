@@ -403,7 +403,7 @@ namespace RenvaLin
             }
             // When no member can be shown, the class is shown instead; the result is false only
             // when the class cannot be opened either.
-            return tryToShow(classCodeType); // or at least class if not found
+            return tryToShow((EnvDTE.CodeElement) classCodeType); // or at least class if not found
         }
 
         private bool navigateToClass(String fullQualifiedClassName, String fieldName) {
@@ -414,7 +414,7 @@ namespace RenvaLin
             }
             if (fieldName == null)
             {
-                return tryToShow(classCodeType);
+                return tryToShow((EnvDTE.CodeElement) classCodeType);
             }
 
             // Only the text before the first dot is kept as the field name.
@@ -449,7 +449,7 @@ namespace RenvaLin
                     return true;
                 }
             }
-            return tryToShow(classCodeType); // or at least class if not found
+            return tryToShow((EnvDTE.CodeElement) classCodeType); // or at least class if not found
         }
 
         /// <summary>
@@ -846,7 +846,7 @@ namespace RenvaLin
                     Logger.log("exePath: " + ourProfilerExePath);
                     try
                     {
-                        Process.Start(ourProfilerExePath, "-reuse");
+                        System.Diagnostics.Process.Start(ourProfilerExePath, "-reuse");
                     }
                     catch (Exception e)
                     {

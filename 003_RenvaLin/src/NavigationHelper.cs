@@ -127,7 +127,7 @@ namespace RenvaLin
 			// The first entry whose normalized qualified name equals the normalized request wins.
 			// This discards other prefix hits.
 			for (uint i = 0 ; i < count; i++) {
-				objectList.GetProperty(i, (int)_VSOBJLISTELEMPROPID.VSOBJLISTELEMPROPID_QUALIFIEDNAME, out object value);
+				objectList.GetProperty(i, (int)_VSOBJLISTELEMPROPID.VSOBJLISTELEMPROPID_FULLNAME, out object value);
 				
 				string resultName2 = (string) value;
 				
