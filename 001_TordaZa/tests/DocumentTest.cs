@@ -18,6 +18,7 @@ namespace TordaZa.Tests {
 		[Fact]
 		public void openingThenClosingDisposesTheDocument() {
 			MainForm main = new MainForm();
+			Assert.Equal("Application Window", main.Text);
 			Assert.Equal("Open Document", main.Controls[0].Text);
 			Document shown = null;
 			Timer timer = new Timer();

@@ -76,7 +76,10 @@ namespace Profiler
                 .Select(f => Int32.Parse(Path.GetFileName(f).Substring(MARKER_PREFIX.Length)));
         }
 
-        private static int probe()
+        /// <summary>
+        /// Runs one exchange with the first running add-in that takes the connection.
+        /// </summary>
+        private static int exchange(Func<NetworkStream, int, int> request)
         {
             foreach (int port in ports())
             {
@@ -85,16 +88,10 @@ namespace Profiler
                     using (TcpClient client = new TcpClient("127.0.0.1", port))
                     using (NetworkStream stream = client.GetStream())
                     {
-                        Packet.writeHeader(stream, Protocol.PACKET_IDE_PROBE_REQ);
-                        Packet.flush(stream);
-                        if (Packet.readHeader(stream) == Protocol.PACKET_IDE_PROBE_RESP)
-                        {
-                            Console.WriteLine("probe answered on port " + port);
-                            return 0;
-                        }
+                        return request(stream, port);
                     }
                 }
-                catch (Exception e)
+                catch (SocketException e)
                 {
                     Console.WriteLine("no answer on port " + port + ": " + e.Message);
                 }
@@ -103,49 +100,50 @@ namespace Profiler
             return 1;
         }
 
+        private static void expect(Stream stream, int packetType)
+        {
+            Packet.flush(stream);
+            int type = Packet.readHeader(stream);
+            if (type != packetType)
+            {
+                throw new Exception(Protocol.INCORRECT_DATA_MESSAGE + "\nWrong packet type: " + type);
+            }
+        }
+
+        private static int probe()
+        {
+            return exchange((stream, port) =>
+            {
+                Packet.writeHeader(stream, Protocol.PACKET_IDE_PROBE_REQ);
+                expect(stream, Protocol.PACKET_IDE_PROBE_RESP);
+                Console.WriteLine("probe answered on port " + port);
+                return 0;
+            });
+        }
+
         private static int navigate(string[] args)
         {
             string field = args.Length > 3 && args[2] == "-field" ? args[3] : null;
             string method = args.Length > 3 && args[2] == "-method" ? args[3] : null;
             string[] parameterTypes = method == null ? new string[0] : args.Skip(4).ToArray();
-            foreach (int port in ports())
+            return exchange((stream, port) =>
             {
-                TcpClient client;
-                try
+                Packet.writeHeader(stream, Protocol.PACKET_IDE_NAVIGATE_EXT_REQ);
+                Packet.writeString(stream, args[1]);
+                Packet.writeString(stream, field);
+                Packet.writeString(stream, method);
+                Packet.writeString(stream, null);
+                Packet.writeInt(stream, 0);
+                Packet.writeInt(stream, parameterTypes.Length);
+                foreach (string type in parameterTypes)
                 {
-                    client = new TcpClient("127.0.0.1", port);
+                    Packet.writeString(stream, type);
                 }
-                catch (SocketException)
-                {
-                    continue;
-                }
-                using (client)
-                using (NetworkStream stream = client.GetStream())
-                {
-                    Packet.writeHeader(stream, Protocol.PACKET_IDE_NAVIGATE_EXT_REQ);
-                    Packet.writeString(stream, args[1]);
-                    Packet.writeString(stream, field);
-                    Packet.writeString(stream, method);
-                    Packet.writeString(stream, null);
-                    Packet.writeInt(stream, 0);
-                    Packet.writeInt(stream, parameterTypes.Length);
-                    foreach (string type in parameterTypes)
-                    {
-                        Packet.writeString(stream, type);
-                    }
-                    Packet.flush(stream);
-                    int packetType = Packet.readHeader(stream);
-                    if (packetType != Protocol.PACKET_IDE_NAVIGATE_RESP)
-                    {
-                        throw new Exception(Protocol.INCORRECT_DATA_MESSAGE + "\nWrong packet type: " + packetType);
-                    }
-                    int shown = Packet.readInt(stream);
-                    Console.WriteLine(shown);
-                    return shown == 1 ? 0 : 1;
-                }
-            }
-            Console.WriteLine("no IDE plugin answered");
-            return 1;
+                expect(stream, Protocol.PACKET_IDE_NAVIGATE_RESP);
+                int shown = Packet.readInt(stream);
+                Console.WriteLine(shown);
+                return shown == 1 ? 0 : 1;
+            });
         }
     }
 }
