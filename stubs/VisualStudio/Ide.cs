@@ -253,13 +253,11 @@ namespace VisualStudio
     {
         public ProjectStandIn(Ide ide, Assembly assembly, Items solutionProjects) : base(typeof(Project))
         {
-            Name = assembly.GetName().Name;
             Collection = solutionProjects;
             ProjectItems = new Items(typeof(ProjectItems));
             CodeModel = new CodeModelStandIn(ide, assembly, ProjectItems);
         }
 
-        public string Name { get; private set; }
         public Items Collection { get; private set; }
         public Items ProjectItems { get; private set; }
         public CodeModelStandIn CodeModel { get; private set; }
