@@ -24,14 +24,10 @@ namespace VisualStudio
             .Select((word, i) => new { word, i }).GroupBy(w => w.i / 2)
             .ToDictionary(g => "op_" + g.First().word, g => g.Last().word);
 
-        private readonly Ide myIde;
-        private readonly Items myProjectItems;
         private readonly Dictionary<string, CodeItem> myTypes = new Dictionary<string, CodeItem>();
 
         public CodeModelStandIn(Ide ide, Assembly assembly, Items projectItems) : base(typeof(CodeModel))
         {
-            myIde = ide;
-            myProjectItems = projectItems;
             CodeElements = new Items(typeof(CodeElements));
             Dictionary<string, CodeItem> namespaces = new Dictionary<string, CodeItem>();
             foreach (Type type in assembly.GetTypes().Where(t => !t.IsNested && !isGenerated(t)))
@@ -55,8 +51,8 @@ namespace VisualStudio
                         members = ns.Members;
                     }
                 }
-                ProjectItemStandIn file = new ProjectItemStandIn(myIde, type.Name.Split('`')[0] + ".cs");
-                myProjectItems.Add(file);
+                ProjectItemStandIn file = new ProjectItemStandIn(ide, type.Name.Split('`')[0] + ".cs");
+                projectItems.Add(file);
                 members.Add(addType(type, parent, file));
             }
         }
