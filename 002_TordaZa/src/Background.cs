@@ -22,9 +22,10 @@ namespace TordaZa
 			Rectangle clientRectangle = myForm.ClientRectangle;
 			// The brush spans the whole client rectangle, so the gradient is laid out over the
 			// form rather than the ellipse bounds.
-			g.FillEllipse(new LinearGradientBrush(clientRectangle, Color.White, Color.Moccasin, 45),
-			              clientRectangle.Left + 10, clientRectangle.Top + 10,
-			              clientRectangle.Width - 20, clientRectangle.Height - 20);
+			using (Brush brush = new LinearGradientBrush(clientRectangle, Color.White, Color.Moccasin, 45)) {
+				g.FillEllipse(brush, clientRectangle.Left + 10, clientRectangle.Top + 10,
+				              clientRectangle.Width - 20, clientRectangle.Height - 20);
+			}
 			g.DrawEllipse(Pens.Black,  clientRectangle.Left + 10, clientRectangle.Top + 10,
 			              clientRectangle.Width - 20, clientRectangle.Height - 20);
 		}

@@ -78,7 +78,9 @@ namespace TordaZa
 			
 			// The gradient is rebuilt from the current client rectangle on every paint, so it
 			// always spans the resized window.
-			graphics.FillRectangle(new LinearGradientBrush(ClientRectangle, BackColor, Color.MidnightBlue, LinearGradientMode.BackwardDiagonal), ClientRectangle);
+			using (Brush brush = new LinearGradientBrush(ClientRectangle, BackColor, Color.MidnightBlue, LinearGradientMode.BackwardDiagonal)) {
+				graphics.FillRectangle(brush, ClientRectangle);
+			}
 			
 			// Antialiasing is set after the background fill, so it only affects the ellipse and
 			// text.

@@ -29,11 +29,13 @@ namespace TordaZa
 		public virtual void draw(Graphics g) {
 			// Draws the same text at the same angle 100 times, each with a new font and brush.
 			for (int i = 0; i < 100; i++) {
-				drawText(g, // Graphics to draw
-				         "Hello world", // Text to draw
-				         myAngle, // Rotation angle
-				         new Font("serif", 32, FontStyle.Bold), // The text's font
-				         Color.Green); // The text's color
+				using (Font font = new Font("serif", 32, FontStyle.Bold)) {
+					drawText(g, // Graphics to draw
+					         "Hello world", // Text to draw
+					         myAngle, // Rotation angle
+					         font, // The text's font
+					         Color.Green); // The text's color
+				}
 			}
 		}
 		
@@ -65,6 +67,7 @@ namespace TordaZa
 			
 			// draw the string
 			graphics.DrawString(text, font, textBrush, 0, 0);
+			textBrush.Dispose();
 			
 			// restore rotation and translation
 			graphics.ResetTransform();

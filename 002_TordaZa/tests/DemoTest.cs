@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
@@ -54,6 +55,16 @@ namespace TordaZa.Tests
 				}
 			}
 			Assert.True(green > 200, "green text pixels: " + green);
+			using (Graphics g = Graphics.FromImage(bitmap)) {
+				Process process = Process.GetCurrentProcess();
+				long before = process.WorkingSet64;
+				// Each paint makes 100 fonts and brushes: kept, fifty paints hold some 17 MB.
+				for (int i = 0; i < 50; i++) {
+					form.paintOn(g);
+				}
+				process.Refresh();
+				Assert.InRange(process.WorkingSet64 - before, long.MinValue, 5L << 20);
+			}
 		}
 	}
 }
