@@ -762,7 +762,7 @@ namespace RenvaLin
                 } 
                 else 
                 {
-                    if (!info.navigateToMemberSource(0)) {
+                    if (!info.navigateToMemberSource(info.getMemberIndex())) {
                         if (!info.navigateToClassSource()) {
                             return false;
                         }
@@ -867,12 +867,12 @@ namespace RenvaLin
 
         private static String findProfilerExePath(String guid)
         {
-            RegistryKey clsidKey = Registry.ClassesRoot.OpenSubKey("CLSID");
+            using RegistryKey clsidKey = Registry.ClassesRoot.OpenSubKey("CLSID");
             if (clsidKey == null) {
                 Logger.log("CLSID is null");
                 return null;
             }
-            RegistryKey profilerKey = clsidKey.OpenSubKey(guid);
+            using RegistryKey profilerKey = clsidKey.OpenSubKey(guid);
             if (profilerKey == null) {
                 Logger.log("No key with guid: " + guid);
                 return null;
@@ -884,7 +884,7 @@ namespace RenvaLin
                 Logger.log("CLSID does not belong to profiler: " + guidValue);
                 return null;
             }
-            RegistryKey inprocServerKey = profilerKey.OpenSubKey("InprocServer32");
+            using RegistryKey inprocServerKey = profilerKey.OpenSubKey("InprocServer32");
             if (inprocServerKey == null) {
                 Logger.log("InprocServer32 is null");
                 return null;

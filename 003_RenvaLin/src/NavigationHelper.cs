@@ -143,18 +143,18 @@ namespace RenvaLin
 			}
 			
 			if (string.IsNullOrEmpty(memberName)) {
-				return new NavigationInfo(resultIndex, objectList, null);
+				return new NavigationInfo(resultIndex, objectList, null, null);
 			}
 			// For ".ctor" the member is searched by the class's simple name.
-			string resultMemberName = resultName + "." + 
-				(".ctor".Equals(memberName) 
+			string memberSearchName = ".ctor".Equals(memberName) 
 					? searchName
-					: getSearchableName(memberName));
+					: getSearchableName(memberName);
+			string resultMemberName = resultName + "." + memberSearchName;
 			
 			// The result may be null. NavigationInfo then fails member navigation and returns
-			// false.
+			// false. It keeps only the entries named memberSearchName.
 			IVsObjectList2 memberList = getObjectList(library2, _LIB_LISTTYPE.LLT_MEMBERS, resultMemberName);
-			return new NavigationInfo(resultIndex, objectList, memberList);
+			return new NavigationInfo(resultIndex, objectList, memberList, memberSearchName);
 
 		}
 		

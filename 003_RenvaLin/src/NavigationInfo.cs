@@ -41,12 +41,14 @@ namespace RenvaLin
 		private IVsObjectList2 myClassList;
 		private IVsObjectList2 myMemberList;
 		private uint myClassIndex;
-		public NavigationInfo(uint classIndex, IVsObjectList2 classList, IVsObjectList2 memberList)
+		private string myMemberName;
+		public NavigationInfo(uint classIndex, IVsObjectList2 classList, IVsObjectList2 memberList, string memberName)
 		{
 			Asserts.notNull(classList);
 			myClassList = classList;
 			myClassIndex = classIndex;
 			myMemberList = memberList;
+			myMemberName = memberName;
 		}
 
 		public bool navigateToClassSource()
@@ -71,7 +73,7 @@ namespace RenvaLin
 			}
 			uint count = 0;
 			myMemberList.GetItemCount(out count);
-			if (count == 0)
+			if (index >= count)
 			{
 				return false;
 			}
@@ -84,6 +86,26 @@ namespace RenvaLin
 			return myMemberList.GoToSource(index, VSOBJGOTOSRCTYPE.GS_DEFINITION) == VSConstants.S_OK;
 		}
 
+		/// <summary>
+		/// Returns the index of the first entry named as the requested member, or the count when
+		/// there is none: the prefix search also lists the members whose names only start with it.
+		/// An entry reads "name", "name(parameters)" or "name&lt;T&gt;(parameters)".
+		/// </summary>
+		public uint getMemberIndex() {
+			uint count = 0;
+			if (myMemberList != null) {
+				myMemberList.GetItemCount(out count);
+			}
+			for (uint i = 0; i < count; i++) {
+				string text;
+				myMemberList.GetText(i, 0, out text);
+				if (text.Split('(', '<')[0] == myMemberName) {
+					return i;
+				}
+			}
+			return count;
+		}
+
 		private string unAlias(string inputType) {
 			if (ourAliasToSystemName.ContainsKey(inputType)) {
 				return ourAliasToSystemName[inputType];
@@ -94,15 +116,16 @@ namespace RenvaLin
 		/// <summary>
 		/// Finds method with the same parameter types and
 		/// returns it's declaration's index in the members list.
-		/// If no such method found, returns the index of the closest match, or 0.
+		/// If no such method found, returns the index of the closest match, or getMemberIndex.
 		/// </summary>
 		public uint getMethodIndex(string[] _parameterTypes) {
 			uint count = 0;
 			myMemberList.GetItemCount(out count);
-			// With a single overload, index 0 is returned without parsing. An empty list also
-			// falls through to 0.
-			if (count == 1) {
-				return 0;
+			uint firstIndex = getMemberIndex();
+			// A single entry of the name is returned without parsing. With no entry of the name
+			// the count comes back, which navigateToMemberSource refuses.
+			if (count == 1 || firstIndex == count) {
+				return firstIndex;
 			}
 			
 			List<string> parameterTypes = new List<string>();
@@ -111,12 +134,14 @@ namespace RenvaLin
 				parameterTypes.Add(_prm.Replace('/', '.'));
 			}
 			
-			uint bestIndex = 0;
+			uint bestIndex = firstIndex;
 			int bestScore = 0;
 			for (uint i = 0; i < count; i++)
 			{
 				string text;
 				myMemberList.GetText(i, 0, out text);
+				// Members of other names are passed over.
+				if (text.Split('(', '<')[0] != myMemberName) continue;
 				
 				int startIndex = text.IndexOf('(');
 				// Entries without parentheses are not method signatures and are skipped.
@@ -216,7 +241,8 @@ namespace RenvaLin
 				}
 			}
 			
-			// Stays 0 when no same-arity overload matched even a leading parameter.
+			// Stays the first entry of the name when no same-arity overload matched even a leading
+			// parameter.
 			return bestIndex;
 		}
 	}

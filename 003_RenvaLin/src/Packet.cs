@@ -86,7 +86,7 @@ namespace RenvaLin
             
             for (int i = 24; i >= 0; i-=8)
             {
-                result |= ((inputStream.ReadByte() & 0xFF) << i);
+                result |= (readByte(inputStream) << i);
             }
             
             return result; 
@@ -107,10 +107,21 @@ namespace RenvaLin
             {
                 // Widened to long before shifting, because an int shift by 32 or more would wrap
                 // the count modulo 32 and misplace the byte.
-                result |= ((long)(inputStream.ReadByte() & ((long)0xFF)) << i);
+                result |= ((long)readByte(inputStream) << i);
             }
             
             return result;
+        }
+
+        private static int readByte(Stream inputStream)
+        {
+            // ReadByte gives -1 at the end of the stream, which is no byte of the value.
+            int b = inputStream.ReadByte();
+            if (b == -1)
+            {
+                throw new EndOfStreamException();
+            }
+            return b;
         }
 
         public static void writeDouble(Stream outputStream, double value)

@@ -179,14 +179,17 @@ namespace RenvaLin
 		/// <summary>Implements the Exec method of the IDTCommandTarget interface. This is called when the command is invoked.</summary>
 		public void Exec(string commandName, vsCommandExecOption executeOption, ref object varIn, ref object varOut, ref bool handled)
 		{
-			// handled stays false even after the command runs.
 			handled = false;
 			if(executeOption == vsCommandExecOption.vsCommandExecOptionDoDefault)
 			{
 				// The profiler UI is launched only when the dialog returns Yes.
-				if(commandName == "RenvaLin.VSPlugin.Profile" && new MyMessageBox().ShowDialog() == DialogResult.Yes)
+				if(commandName == "RenvaLin.VSPlugin.Profile")
 				{
-					IdeAgentImpl.launchProfilerUI();
+					handled = true;
+					if(new MyMessageBox().ShowDialog() == DialogResult.Yes)
+					{
+						IdeAgentImpl.launchProfilerUI();
+					}
 				}
 			}
 		}

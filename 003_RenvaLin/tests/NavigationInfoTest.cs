@@ -33,8 +33,12 @@ namespace RenvaLin.Tests
         }
 
         [Theory]
-        // A single member is taken without reading it.
+        // A single member of the name is taken without reading its parameters.
         [InlineData(new[] { "put(int)" }, new[] { "System.String" }, 0u)]
+        // Members that only start with the name are passed over: the first of the name is the
+        // fallback, and with none the count comes back.
+        [InlineData(new[] { "putAll(string)", "put(int)" }, new[] { "System.String" }, 1u)]
+        [InlineData(new[] { "putAll(int)" }, new[] { "System.Int32" }, 1u)]
         // Aliases, ref, generic arguments and array ranks read as the wire's names; a property is passed over.
         [InlineData(new[] { "Count", "put(int)", "put(ref string, List<int>, int[,])" }, new[] { "System.String", "List<System.Int32>", "System.Int32[,]" }, 2u)]
         // Else the same-arity overload with the longest matching start.
@@ -43,7 +47,7 @@ namespace RenvaLin.Tests
         public void methodIndexFollowsTheParameterTypes(string[] texts, string[] parameterTypes, uint index)
         {
             IVsObjectList2 list = (IVsObjectList2) new MemberList(texts).Com;
-            Assert.Equal(index, new NavigationInfo(0, list, list).getMethodIndex(parameterTypes));
+            Assert.Equal(index, new NavigationInfo(0, list, list, "put").getMethodIndex(parameterTypes));
         }
     }
 }
