@@ -22,10 +22,10 @@ namespace RenvaLin
         /// Packet codes are shared with the profiler UI and must match it exactly; note the
         /// navigate response code is lower than the request code.
         /// </summary>
-        private const int PROBE = 30000;
-        private const int PROBE_RESPONSE = 30001;
-        private const int NAVIGATE = 31002;
-        private const int NAVIGATE_RESPONSE = 31001;
+        private const int PROBE = Protocol.PACKET_IDE_PROBE_REQ;
+        private const int PROBE_RESPONSE = Protocol.PACKET_IDE_PROBE_RESP;
+        private const int NAVIGATE = Protocol.PACKET_IDE_NAVIGATE_EXT_REQ;
+        private const int NAVIGATE_RESPONSE = Protocol.PACKET_IDE_NAVIGATE_RESP;
 
         private static string ourProfilerExePath = null;
 
@@ -87,11 +87,11 @@ namespace RenvaLin
 
             if (methodName == null) {
                 return navigateToClass(fullQualifiedClassName, fieldName) ||
-                       navigateToClass2(fullQualifiedClassName, fieldName);
+                       navigateToClassInObjectBrowser(fullQualifiedClassName, fieldName);
             }
 
             return navigateToMethod(fullQualifiedClassName, methodName, parameterTypes) ||
-                   navigateToMethod2(fullQualifiedClassName, methodName, parameterTypes);
+                   navigateToMethodInObjectBrowser(fullQualifiedClassName, methodName, parameterTypes);
         }
 
         private int runServer() {
@@ -303,9 +303,9 @@ namespace RenvaLin
                 // "Count".
                 propName = methodName.Substring(4);
             }
-            int brackedPos = methodName.IndexOf('<');
+            int bracketPos = methodName.IndexOf('<');
             int expectedNumberOfSpecialization;
-            if (brackedPos == -1)
+            if (bracketPos == -1)
             {
                 expectedNumberOfSpecialization = 0;
             }
@@ -314,7 +314,7 @@ namespace RenvaLin
                 // The number of generic arguments is the number of commas plus one, e.g. "M<T,U>"
                 // gives 2, with the name cut to "M".
                 expectedNumberOfSpecialization = methodName.Split(',').Length;
-                methodName = methodName.Substring(0, brackedPos);
+                methodName = methodName.Substring(0, bracketPos);
             }
 
             String operatorName = null;
@@ -341,8 +341,8 @@ namespace RenvaLin
                                 // operator member turns up.
                                 operatorName = convertOperatorMethodName(methodName);
                             }
-                            String name2 = cutPrefix(element.FullName, classCodeType.FullName + ".");
-                            if (!name2.StartsWith(operatorName))
+                            String memberName = cutPrefix(element.FullName, classCodeType.FullName + ".");
+                            if (!memberName.StartsWith(operatorName))
                             {
                                 continue;
                             }
@@ -459,7 +459,7 @@ namespace RenvaLin
         /// </summary>
         private class ClassNameToShow 
         {
-            public static ClassNameToShow create(String fullQualifiedClassName, ref String opMethodName)
+            public static ClassNameToShow create(String fullQualifiedClassName, ref String methodName)
             {
                 if (fullQualifiedClassName == null) {
                     throw new IOException("fullQualifiedClassName cannot be null");
@@ -501,7 +501,7 @@ namespace RenvaLin
                     {
                         partName = part.Substring(0, gPos);
                         // A part that begins with "<" is a local function: its name goes to
-                        // opMethodName and the remaining parts are ignored.
+                        // methodName and the remaining parts are ignored.
                         if (partName.Length == 0) //local function
                         {
                             int q = part.IndexOf('>');
@@ -510,7 +510,7 @@ namespace RenvaLin
                                 String local = part.Substring(1, q - 1);
                                 if (local.Length > 0)
                                 {
-                                    opMethodName = local;
+                                    methodName = local;
                                 }
                             }
                             break;
@@ -596,7 +596,7 @@ namespace RenvaLin
                 if (nextIndex == myClassNamesParts.Count) {
                     return null;
                 }
-                return new ClassNameToShow(myClassNamesParts, myNumberOfGenerics, myCurrentIndex + 1);
+                return new ClassNameToShow(myClassNamesParts, myNumberOfGenerics, nextIndex);
             }
 
         }
@@ -746,7 +746,7 @@ namespace RenvaLin
             return str.StartsWith(prefix) ? str.Substring(prefix.Length) : str;
         }
 
-        private bool navigateToClass2(String fullQualifiedClassName, String fieldName) {
+        private bool navigateToClassInObjectBrowser(String fullQualifiedClassName, String fieldName) {
             try {
                 NavigationHelper helper = new NavigationHelper(myPlugin.getApplicationObject());
                 NavigationInfo info = helper.getNavigationInfo(fullQualifiedClassName, fieldName);
@@ -777,7 +777,7 @@ namespace RenvaLin
             }
         }
 
-        private bool navigateToMethod2(String fullQualifiedClassName, String methodName, String[] parameterTypes) {
+        private bool navigateToMethodInObjectBrowser(String fullQualifiedClassName, String methodName, String[] parameterTypes) {
             try {
                 NavigationHelper helper = new NavigationHelper(myPlugin.getApplicationObject());
                 NavigationInfo info = helper.getNavigationInfo(fullQualifiedClassName, methodName);
@@ -889,9 +889,9 @@ namespace RenvaLin
                 Logger.log("InprocServer32 is null");
                 return null;
             }
-            String codebaseIndex = Convert.ToString(inprocServerKey.GetValue(null));
+            String serverPath = Convert.ToString(inprocServerKey.GetValue(null));
             // profiler.exe is taken to be one directory above the registered server DLL.
-            String exePath = Path.GetFullPath(Path.GetDirectoryName(codebaseIndex) + "\\..\\profiler.exe");
+            String exePath = Path.GetFullPath(Path.GetDirectoryName(serverPath) + "\\..\\profiler.exe");
             if (!File.Exists(exePath)) {
                 Logger.log("profiler.exe not found: " + exePath);
                 return null;
@@ -913,45 +913,45 @@ namespace RenvaLin
             // The table is built lazily without a lock.
             if (ourOperatorNames == null)
             {
-                Dictionary<String, String> files = new Dictionary<String, String>();
-                files["op_Implicit"] = "implicit operator ";
-                files["op_Explicit"] = "explicit operator ";
-                files["op_Addition"] = "operator +";
-                files["op_Subtraction"] = "operator -";
-                files["op_Multiply"] = "operator *";
-                files["op_Division"] = "operator /";
-                files["op_Modulus"] = "operator %";
-                files["op_ExclusiveOr"] = "operator ^";
-                files["op_BitwiseAnd"] = "operator &";
-                files["op_BitwiseOr"] = "operator |";
-                files["op_LogicalAnd"] = "operator &&";
-                files["op_LogicalOr"] = "operator ||";
-                files["op_Assign"] = "operator =";
+                Dictionary<String, String> names = new Dictionary<String, String>();
+                names["op_Implicit"] = "implicit operator ";
+                names["op_Explicit"] = "explicit operator ";
+                names["op_Addition"] = "operator +";
+                names["op_Subtraction"] = "operator -";
+                names["op_Multiply"] = "operator *";
+                names["op_Division"] = "operator /";
+                names["op_Modulus"] = "operator %";
+                names["op_ExclusiveOr"] = "operator ^";
+                names["op_BitwiseAnd"] = "operator &";
+                names["op_BitwiseOr"] = "operator |";
+                names["op_LogicalAnd"] = "operator &&";
+                names["op_LogicalOr"] = "operator ||";
+                names["op_Assign"] = "operator =";
                 
-                files["op_LeftShift"] = "operator <<";
-                files["op_RightShift"] = "operator >>";
-                files["op_Equality"] = "operator ==";
-                files["op_GreaterThan"] = "operator >";
-                files["op_LessThan"] = "operator <";
-                files["op_Inequality"] = "operator !=";
-                files["op_GreaterThanOrEqual"] = "operator >=";
-                files["op_LessThanOrEqual"] = "operator <=";
-                files["op_MultiplicationAssignment"] = "operator *=";
-                files["op_SubtractionAssignment"] = "operator -=";
-                files["op_ExclusiveOrAssignment"] = "operator ^=";
-                files["op_LeftShiftAssignment"] = "operator <<=";
-                files["op_ModulusAssignment"] = "operator %=";
-                files["op_AdditionAssignment"] = "operator +=";
-                files["op_BitwiseAndAssignment"] = "operator &=";
-                files["op_BitwiseOrAssignment"] = "operator |=";
-                files["op_Comma"] = "operator ,";
-                files["op_DivisionAssignment"] = "operator /=";
-                files["op_Decrement"] = "operator --";
-                files["op_Increment"] = "operator ++";
-                files["op_UnaryNegation"] = "operator -";
-                files["op_UnaryPlus"] = "operator +";
-                files["op_OnesComplement"] = "operator ~";
-                ourOperatorNames = files;
+                names["op_LeftShift"] = "operator <<";
+                names["op_RightShift"] = "operator >>";
+                names["op_Equality"] = "operator ==";
+                names["op_GreaterThan"] = "operator >";
+                names["op_LessThan"] = "operator <";
+                names["op_Inequality"] = "operator !=";
+                names["op_GreaterThanOrEqual"] = "operator >=";
+                names["op_LessThanOrEqual"] = "operator <=";
+                names["op_MultiplicationAssignment"] = "operator *=";
+                names["op_SubtractionAssignment"] = "operator -=";
+                names["op_ExclusiveOrAssignment"] = "operator ^=";
+                names["op_LeftShiftAssignment"] = "operator <<=";
+                names["op_ModulusAssignment"] = "operator %=";
+                names["op_AdditionAssignment"] = "operator +=";
+                names["op_BitwiseAndAssignment"] = "operator &=";
+                names["op_BitwiseOrAssignment"] = "operator |=";
+                names["op_Comma"] = "operator ,";
+                names["op_DivisionAssignment"] = "operator /=";
+                names["op_Decrement"] = "operator --";
+                names["op_Increment"] = "operator ++";
+                names["op_UnaryNegation"] = "operator -";
+                names["op_UnaryPlus"] = "operator +";
+                names["op_OnesComplement"] = "operator ~";
+                ourOperatorNames = names;
             }
 
             foreach(KeyValuePair<String,String> pair in ourOperatorNames)

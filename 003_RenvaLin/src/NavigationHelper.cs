@@ -52,7 +52,7 @@ namespace RenvaLin
 		/// int&gt;" becomes "Dictionary&lt;,&gt;", and "List&lt;List&lt;int&gt;&gt;" becomes
 		/// "List&lt;&gt;".
 		/// </summary>
-		private string getFineName(string inputName) {
+		private string getNormalizedName(string inputName) {
 
 			StringBuilder result = new StringBuilder();
 			
@@ -93,24 +93,24 @@ namespace RenvaLin
 
 			string simpleName = index == -1 ? inputName : inputName.Substring(index + 1);
 			
-			int index2 = simpleName.IndexOf('<');
-			return index2 == -1 ? simpleName : simpleName.Substring(0, index2);
+			int genericIndex = simpleName.IndexOf('<');
+			return genericIndex == -1 ? simpleName : simpleName.Substring(0, genericIndex);
 		}
 
 		public NavigationInfo getNavigationInfo(string className, string memberName)
 		{
 			Guid libraryGuid = new Guid("{58f1bad0-2288-45b9-ac3a-d56398f7781d}");
-			int errorCode = myObjectManager.FindLibrary(ref libraryGuid, out IVsLibrary2 library2);
+			int errorCode = myObjectManager.FindLibrary(ref libraryGuid, out IVsLibrary2 library);
 			
 			// Returns null when the library with this GUID is not registered.
 			if (errorCode != VSConstants.S_OK) {
 				return null;
 			}
 			
-			string fineName = getFineName(className);
-			string searchName = getSearchableName(fineName);
+			string normalizedName = getNormalizedName(className);
+			string searchName = getSearchableName(normalizedName);
 			
-			IVsObjectList2 objectList = getObjectList(library2, _LIB_LISTTYPE.LLT_CLASSES, searchName);
+			IVsObjectList2 objectList = getObjectList(library, _LIB_LISTTYPE.LLT_CLASSES, searchName);
 			
 			if (objectList == null) {
 				return null;
@@ -129,11 +129,11 @@ namespace RenvaLin
 			for (uint i = 0 ; i < count; i++) {
 				objectList.GetProperty(i, (int)_VSOBJLISTELEMPROPID.VSOBJLISTELEMPROPID_FULLNAME, out object value);
 				
-				string resultName2 = (string) value;
+				string candidateName = (string) value;
 				
-				string resultFineName = getFineName(resultName2);
-				if (resultFineName.Equals(fineName)) {
-					resultName = resultName2;
+				string candidateNormalizedName = getNormalizedName(candidateName);
+				if (candidateNormalizedName.Equals(normalizedName)) {
+					resultName = candidateName;
 					resultIndex = i;
 					break; 
 				}
@@ -153,7 +153,7 @@ namespace RenvaLin
 			
 			// The result may be null. NavigationInfo then fails member navigation and returns
 			// false. It keeps only the entries named memberSearchName.
-			IVsObjectList2 memberList = getObjectList(library2, _LIB_LISTTYPE.LLT_MEMBERS, resultMemberName);
+			IVsObjectList2 memberList = getObjectList(library, _LIB_LISTTYPE.LLT_MEMBERS, resultMemberName);
 			return new NavigationInfo(resultIndex, objectList, memberList, memberSearchName);
 
 		}

@@ -53,11 +53,11 @@ namespace RenvaLin
 
 		public bool navigateToClassSource()
 		{
-			int canDoOut;
-			myClassList.CanGoToSource(myClassIndex, VSOBJGOTOSRCTYPE.GS_DEFINITION, out canDoOut);
+			int canGoToSource;
+			myClassList.CanGoToSource(myClassIndex, VSOBJGOTOSRCTYPE.GS_DEFINITION, out canGoToSource);
 			// CanGoToSource reports through an int flag, and zero means no definition location is
 			// available.
-			if (canDoOut == 0) {
+			if (canGoToSource == 0) {
 				return false;
 			}
 			return myClassList.GoToSource(myClassIndex, VSOBJGOTOSRCTYPE.GS_DEFINITION) == VSConstants.S_OK;
@@ -78,9 +78,9 @@ namespace RenvaLin
 				return false;
 			}
 
-			int canDoOut;
-			myMemberList.CanGoToSource(index, VSOBJGOTOSRCTYPE.GS_DEFINITION, out canDoOut);
-			if (canDoOut == 0) {
+			int canGoToSource;
+			myMemberList.CanGoToSource(index, VSOBJGOTOSRCTYPE.GS_DEFINITION, out canGoToSource);
+			if (canGoToSource == 0) {
 				return false;
 			}
 			return myMemberList.GoToSource(index, VSOBJGOTOSRCTYPE.GS_DEFINITION) == VSConstants.S_OK;

@@ -101,7 +101,7 @@ namespace RenvaLin
 
         public static long readLong(Stream inputStream)
         {
-            long result = (long)0;
+            long result = 0;
             
             for (int i = 56; i >= 0; i-=8)
             {

@@ -6,5 +6,5 @@ namespace RenvaLin
     internal static class PkgCmdIDList
     {
         public const int cmdidMyGraph = 0x2002;
-    };
+    }
 }

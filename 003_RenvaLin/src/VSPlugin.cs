@@ -172,7 +172,7 @@ namespace RenvaLin
 			if(commandName == "RenvaLin.VSPlugin.Profile")
 			{
 				// Supported plus Enabled, so this command always reports as available.
-				status = (vsCommandStatus) vsCommandStatus.vsCommandStatusSupported + (int) vsCommandStatus.vsCommandStatusEnabled;
+				status = vsCommandStatus.vsCommandStatusSupported + (int) vsCommandStatus.vsCommandStatusEnabled;
 			}
 		}
 
