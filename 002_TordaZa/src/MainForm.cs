@@ -64,7 +64,7 @@ namespace TordaZa
 
 	
 		[STAThread]
-			private static void Main() {
+		private static void Main() {
 			try {
 				Application.Run(new MainForm());
 			}

@@ -22,7 +22,7 @@ namespace TordaZa
 		/// millisecond count as radians.
 		/// </summary>
 		public void transform(DateTime d) {
-			double delta = Math.Abs((Math.Sin(d.Millisecond) * 5));
+			double delta = Math.Abs(Math.Sin(d.Millisecond) * 5);
 			myAngle += delta;
 		}
 		
@@ -52,9 +52,7 @@ namespace TordaZa
 			float height;
 			SizeF stringSize = graphics.MeasureString(text, font);
 			width = stringSize.Width;
-			// Measures the string a second time just for the height; stringSize already holds the
-			// same value.
-			height = graphics.MeasureString(text, font).Height;
+			height = stringSize.Height;
 			
 			// transform degrees into radians
 			double rotationInRadian = rotationAngle / 180 * Math.PI;
